@@ -61,10 +61,63 @@ namespace EasyInstaller.Tests
             return Current;
         }
 
+        /// <summary>
+        /// Lists a device on p2 as discovery() does when it announces, and shows p2.
+        /// </summary>
+        public void List(string ip, string name)
+        {
+            Call("newRow", ip, name, "WORKGROUP", "1.0.0", Nas.Model);
+            Call("p2");
+        }
+
+        public void Select(int row)
+        {
+            DataGridView grid = Field<DataGridView>("GridView1");
+            grid.CurrentCell = grid.Rows[row].Cells[0];
+        }
+
+        /// <summary>
+        /// Waits for the message box that a worker thread shows and closes it; false if none came.
+        /// </summary>
+        public bool CloseMessageBox(int seconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < seconds)
+            {
+                foreach (Form box in Application.OpenForms)
+                {
+                    if (box != Form)
+                    {
+                        box.Invoke(new Action(box.Close));
+                        return true;
+                    }
+                }
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return false;
+        }
+
         public void Dispose()
         {
             if (!Form.IsDisposed) Form.Close();
             Application.DoEvents();
+        }
+    }
+
+    /// <summary>
+    /// Stand-in devices for the tests, on loopback addresses of this machine.
+    /// </summary>
+    public static class Nas
+    {
+        /// <summary>The model text that discovery() accepts.</summary>
+        public const string Model = "GNS-1001";
+
+        public static NasDevice.Device Start(params string[] settings)
+        {
+            NasDevice.Device device = new NasDevice.Device(settings);
+            device.Start();
+            return device;
         }
     }
 }

@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using NasDevice;
+using Xunit;
+
+namespace EasyInstaller.Tests
+{
+    /// <summary>
+    /// The jobs that need a NAS, each against stand-in devices on this machine's loopback addresses.
+    /// </summary>
+    public class DeviceTests
+    {
+        const string Disk = "500107862016"; // 465 GB
+
+        [Fact]
+        public void ScanListsEachDeviceOfTheModelOnce()
+        {
+            using (Device first = Nas.Start("--address", "127.0.0.2", "--name", "first"))
+            using (Device second = Nas.Start("--address", "127.0.0.3", "--name", "second"))
+            using (Device other = Nas.Start("--address", "127.0.0.4", "--name", "other", "--model", "OTHER-1"))
+            using (Wizard wizard = new Wizard())
+            {
+                wizard.Click("next_Click");
+
+                Assert.Equal("p2", wizard.Leave("p1", 20));
+                List<string> listed = new List<string>();
+                foreach (DataGridViewRow row in wizard.Field<DataGridView>("GridView1").Rows)
+                {
+                    listed.Add(row.Cells["IP"].Value + " " + row.Cells["Name"].Value);
+                }
+                listed.Sort();
+                Assert.Equal(new[] { "127.0.0.2 first", "127.0.0.3 second" }, listed);
+            }
+        }
+
+        [Fact]
+        public void CheckLeadsToFormatWithoutAVolumeAndToMountWithOne()
+        {
+            using (Device empty = Nas.Start("--address", "127.0.0.2", "--disks", Disk + "," + Disk))
+            using (Device formatted = Nas.Start("--address", "127.0.0.3", "--volume", "raid1"))
+            using (Wizard wizard = new Wizard())
+            {
+                wizard.List("127.0.0.2", "empty");
+                wizard.List("127.0.0.3", "formatted");
+
+                wizard.Select(0);
+                wizard.Click("next_Click");
+                Assert.Equal("p3", wizard.Leave("p2", 20));
+                Label[,] disks = wizard.Field<Label[,]>("deviceInfo");
+                Assert.Equal("HDD1", disks[1, 0].Text);
+                Assert.Equal("465", disks[1, 1].Text);
+                Assert.Equal("Format", wizard.Field<Label>("next").Text);
+
+                wizard.Click("back_Click");
+                Assert.Equal("p2", wizard.Current);
+
+                wizard.Select(1);
+                wizard.Click("next_Click");
+                Assert.Equal("p5", wizard.Leave("p2", 20));
+                Assert.Contains("getGuestQuota", formatted.Requests);
+            }
+        }
+
+        [Fact]
+        public void FormatMakesAMirrorOfTwoEqualDisksThenConfigures()
+        {
+            using (Device device = Nas.Start("--address", "127.0.0.2", "--name", "fresh", "--disks", Disk + "," + Disk))
+            using (Wizard wizard = new Wizard())
+            {
+                wizard.List("127.0.0.2", "fresh");
+                wizard.Select(0);
+                wizard.Click("next_Click");
+                Assert.Equal("p3", wizard.Leave("p2", 20));
+
+                wizard.Click("next_Click");
+                Assert.Equal("p4", wizard.Leave("p3", 60));
+                Assert.Contains("format&raid1", device.Requests);
+                TextBox[] values = wizard.Field<TextBox[]>("configure_values");
+                Assert.Equal("fresh", values[0].Text);
+                Assert.NotEqual("", values[1].Text);
+                Assert.Equal(Form1.NAS_Status.quota_size.ToString(), values[2].Text);
+            }
+        }
+
+        [Fact]
+        public void ConfigureSendsWhatChangedWithTheQuotaClampedAndRefusesABadName()
+        {
+            using (Device device = Nas.Start("--address", "127.0.0.2", "--name", "old", "--volume", "raid1"))
+            using (Wizard wizard = new Wizard())
+            {
+                wizard.List("127.0.0.2", "old");
+                wizard.Select(0);
+                wizard.Click("next_Click");
+                Assert.Equal("p5", wizard.Leave("p2", 20));
+                wizard.Call("p4"); // as the format's end shows it
+                TextBox[] values = wizard.Field<TextBox[]>("configure_values");
+
+                values[0].Text = "my nas";
+                wizard.Click("next_Click");
+                Assert.True(wizard.CloseMessageBox(10));
+                Assert.Equal("p4", wizard.Current);
+                Assert.DoesNotContain(device.Requests, request => request.StartsWith("SetDevice") || request.StartsWith("Quota"));
+
+                values[0].Text = "nas-01";
+                values[2].Text = "900";
+                wizard.Click("next_Click");
+                Assert.Equal("p5", wizard.Leave("p4", 20));
+                Assert.Contains("SetDevice&nas-01&" + values[1].Text, device.Requests);
+                Assert.Contains("Quota&465", device.Requests);
+            }
+        }
+    }
+}
