@@ -110,5 +110,24 @@ namespace EasyInstaller.Tests
                 Assert.Contains("Quota&465", device.Requests);
             }
         }
+
+        /// <summary>
+        /// Needs stubs/bin on PATH, as the README's test command puts it, for rundll32.exe.
+        /// </summary>
+        [Fact]
+        public void MountStartsTheMapNetworkDriveDialogAndCloses()
+        {
+            using (Device device = Nas.Start("--address", "127.0.0.2", "--volume", "raid1"))
+            using (Wizard wizard = new Wizard())
+            {
+                wizard.List("127.0.0.2", "NAS");
+                wizard.Select(0);
+                wizard.Click("next_Click");
+                Assert.Equal("p5", wizard.Leave("p2", 20));
+
+                wizard.Click("next_Click");
+                Assert.True(wizard.Form.IsDisposed);
+            }
+        }
     }
 }
