@@ -63,15 +63,32 @@ namespace EasyInstaller.Tests
         }
 
         [Fact]
+        public void CheckStaysOnTheListWithNoRowOrNoAnswer()
+        {
+            using (Wizard wizard = new Wizard())
+            {
+                wizard.Call("p2");
+                wizard.Click("next_Click");
+                Assert.True(wizard.CloseMessageBox(10));
+                Assert.Equal("p2", wizard.Current);
+
+                // Loopback answers the ping, but no device serves HTTP there.
+                wizard.List("127.0.0.5", "silent");
+                wizard.Select(0);
+                wizard.Click("next_Click");
+                Assert.True(wizard.CloseMessageBox(30));
+                Assert.Equal("p2", wizard.Current);
+                Assert.True(wizard.Field<Label>("next").Visible);
+            }
+        }
+
+        [Fact]
         public void FormatMakesAMirrorOfTwoEqualDisksThenConfigures()
         {
             using (Device device = Nas.Start("--address", "127.0.0.2", "--name", "fresh", "--disks", Disk + "," + Disk))
             using (Wizard wizard = new Wizard())
             {
-                wizard.List("127.0.0.2", "fresh");
-                wizard.Select(0);
-                wizard.Click("next_Click");
-                Assert.Equal("p3", wizard.Leave("p2", 20));
+                Assert.Equal("p3", wizard.Check("127.0.0.2", "fresh"));
 
                 wizard.Click("next_Click");
                 Assert.Equal("p4", wizard.Leave("p3", 60));
@@ -89,10 +106,7 @@ namespace EasyInstaller.Tests
             using (Device device = Nas.Start("--address", "127.0.0.2", "--name", "old", "--volume", "raid1"))
             using (Wizard wizard = new Wizard())
             {
-                wizard.List("127.0.0.2", "old");
-                wizard.Select(0);
-                wizard.Click("next_Click");
-                Assert.Equal("p5", wizard.Leave("p2", 20));
+                Assert.Equal("p5", wizard.Check("127.0.0.2", "old"));
                 wizard.Call("p4"); // as the format's end shows it
                 TextBox[] values = wizard.Field<TextBox[]>("configure_values");
 
@@ -120,10 +134,7 @@ namespace EasyInstaller.Tests
             using (Device device = Nas.Start("--address", "127.0.0.2", "--volume", "raid1"))
             using (Wizard wizard = new Wizard())
             {
-                wizard.List("127.0.0.2", "NAS");
-                wizard.Select(0);
-                wizard.Click("next_Click");
-                Assert.Equal("p5", wizard.Leave("p2", 20));
+                Assert.Equal("p5", wizard.Check("127.0.0.2", "NAS"));
 
                 wizard.Click("next_Click");
                 Assert.True(wizard.Form.IsDisposed);

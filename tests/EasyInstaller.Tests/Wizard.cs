@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -47,18 +48,33 @@ namespace EasyInstaller.Tests
         }
 
         /// <summary>
-        /// Pumps messages until the page is no longer <paramref name="page"/> or the time is up,
-        /// and returns the page then shown.
+        /// Waits until the page is no longer <paramref name="page"/> and Form1's worker thread has
+        /// ended, or the time is up, and returns the page then shown. Messages are pumped only while
+        /// no worker runs or a timer needs them: the worker sets controls directly, and libgdiplus
+        /// under Mono crashes when it draws at the same time.
         /// </summary>
         public string Leave(string page, int seconds)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (Current == page && watch.Elapsed.TotalSeconds < seconds)
+            while ((Current == page || Working) && watch.Elapsed.TotalSeconds < seconds)
             {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
+                if (!Working || Field<System.Windows.Forms.Timer>("scanTimer").Enabled || Field<System.Windows.Forms.Timer>("formatTimer").Enabled)
+                {
+                    Application.DoEvents();
+                }
+                Thread.Sleep(20);
             }
+            Application.DoEvents();
             return Current;
+        }
+
+        bool Working
+        {
+            get
+            {
+                Thread worker = Field<Thread>("LoadingThread");
+                return worker != null && worker.IsAlive;
+            }
         }
 
         /// <summary>
@@ -77,7 +93,19 @@ namespace EasyInstaller.Tests
         }
 
         /// <summary>
-        /// Waits for the message box that a worker thread shows and closes it; false if none came.
+        /// Lists one device, checks it with Next on p2 and returns the page that the check shows.
+        /// </summary>
+        public string Check(string ip, string name)
+        {
+            List(ip, name);
+            Select(0);
+            Click("next_Click");
+            return Leave("p2", 20);
+        }
+
+        /// <summary>
+        /// Waits for the message box that the worker thread shows, closes it and waits for the worker
+        /// to end; false if no box came.
         /// </summary>
         public bool CloseMessageBox(int seconds)
         {
@@ -89,11 +117,11 @@ namespace EasyInstaller.Tests
                     if (box != Form)
                     {
                         box.Invoke(new Action(box.Close));
+                        Field<Thread>("LoadingThread").Join(seconds * 1000);
                         return true;
                     }
                 }
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
+                Thread.Sleep(20);
             }
             return false;
         }
