@@ -41,6 +41,7 @@ namespace NasDevice
 
         public Device(params string[] args)
         {
+            string volume = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 string value = args[i + 1];
@@ -52,10 +53,11 @@ namespace NasDevice
                     case "--group": group = value; break;
                     case "--model": model = value; break;
                     case "--disks": disks = Array.ConvertAll(value.Split(','), long.Parse); break;
-                    case "--volume": Format(value == "single" ? "SingleFormat" : "format", value); break;
+                    case "--volume": volume = value; break;
                     default: throw new ArgumentException("Unknown setting " + args[i]);
                 }
             }
+            if (volume != null) Format(volume == "single" ? "SingleFormat" : "format", volume);
         }
 
         public static void Main(string[] args)
