@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using NasDevice;
 using Xunit;
@@ -96,6 +98,34 @@ namespace EasyInstaller.Tests
                 Assert.Equal("fresh", values[0].Text);
                 Assert.NotEqual("", values[1].Text);
                 Assert.Equal(Form1.NAS_Status.quota_size.ToString(), values[2].Text);
+            }
+        }
+
+        [Fact]
+        public void FormatOfADeviceThatStopsAnsweringEndsInAFormatError()
+        {
+            using (Wizard wizard = new Wizard())
+            {
+                using (Device device = Nas.Start("--address", "127.0.0.2", "--disks", Disk + "," + Disk))
+                {
+                    Assert.Equal("p3", wizard.Check("127.0.0.2", "NAS"));
+                }
+                // A bar of 2 s instead of 50 s; the box comes on the UI thread, so another closes it.
+                typeof(Form1).GetField("format_time", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(wizard.Form, 2000);
+                Task<bool> error = Task.Run(() => wizard.CloseMessageBox(10));
+
+                wizard.Click("next_Click");
+                Assert.Equal("p3", wizard.Leave("p3", 5));
+                // The test host outlives a worker thread that throws, so this checks the format
+                // thread instead: it kept asking until the bar was full, and was never seen ended,
+                // which would have sped the ticks up to 10 ms.
+                Assert.Equal(1000, wizard.Field<Timer>("formatTimer").Interval);
+                // Mono does not abort a thread inside a web request: the device comes back with a
+                // volume, so that the format thread ends before the next test.
+                using (Device device = Nas.Start("--address", "127.0.0.2", "--volume", "raid1"))
+                {
+                    Assert.True(error.Result);
+                }
             }
         }
 
